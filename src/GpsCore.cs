@@ -183,6 +183,9 @@ internal class GpsCore
             RouteFailed = true;
             return;
         }
+        // Each recalculation is logged only when verbose; the first route to a destination always is.
+        if (_route.Count < 2)
+            GpsMod.Log.Msg($"Route found ({result.Mode}): {result.Points.Count} points, {result.Length():F0} m{(result.Complete ? "" : ", partial")}.");
         RouteFailed = false;
         _route = result.Points;
         CurrentMode = result.Mode;

@@ -125,6 +125,13 @@ public sealed class GameObject : Object
         return null;
     }
 
+    public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component
+    {
+        if (!includeInactive && !activeInHierarchy) return Array.Empty<T>();
+        return Components.OfType<T>()
+            .Concat(transform.Children.SelectMany(c => c.gameObject.GetComponentsInChildren<T>(includeInactive))).ToArray();
+    }
+
     public T GetComponentInParent<T>() where T : Component
     {
         for (Transform t = transform; t != null; t = t.parent)
@@ -158,6 +165,7 @@ public class Component : Object
 
     public T GetComponent<T>() where T : Component => gameObject.GetComponent<T>();
     public T GetComponentInChildren<T>(bool includeInactive = false) where T : Component => gameObject.GetComponentInChildren<T>(includeInactive);
+    public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component => gameObject.GetComponentsInChildren<T>(includeInactive);
     public T GetComponentInParent<T>() where T : Component => gameObject.GetComponentInParent<T>();
 }
 
