@@ -38,6 +38,8 @@ internal static class World
         foreach (MelonPreferences_Entry e in GpsMod.Cfg.Category.Entries)
             e.GetType().GetProperty("Value").SetValue(e, e.GetType().GetProperty("DefaultValue").GetValue(e));
         if (File.Exists(ConfigFile)) File.Delete(ConfigFile);
+        // A new game session: the phone and its apps are made anew.
+        PhoneAppHost.DestroyApps();
         MainScene.Load();
         MelonHost.SceneInitialized(1, "Main");
         PhoneAppHost.CreateApps();
@@ -96,13 +98,17 @@ internal static class World
         return (labels[route + 1].text, labels[route + 2].text);
     }
 
-    // The row that holds the text, and a button in it (by its label, or the only one).
-    public static void Tap(string rowText, string button = null)
+    // The nearest button around the text: the one labelled so, or the first one.
+    public static void Tap(string text, string button = null)
     {
-        GameObject row = Texts.First(t => t.text == rowText).transform.parent.gameObject;
-        if (row.GetComponent<Button>() != null) row = row.transform.parent.gameObject;
-        row.GetComponentsInChildren<Button>(true)
-            .First(b => button == null || b.GetComponentInChildren<Text>(true).text == button).onClick.Invoke();
+        for (Transform t = Texts.First(x => x.text == text).transform; ; t = t.parent)
+        {
+            Button found = t.GetComponentsInChildren<Button>(true)
+                .FirstOrDefault(b => button == null || b.GetComponentInChildren<Text>(true).text == button);
+            if (found == null) continue;
+            found.onClick.Invoke();
+            return;
+        }
     }
 
     public static string[] Places() => Find("GPS_Places").GetComponentsInChildren<Text>(true)
