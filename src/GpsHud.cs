@@ -15,6 +15,7 @@ internal class GpsHud
     private readonly GameObject _canvas;
     private readonly Text _text;
     private readonly Transform _compassTarget;
+    private readonly RectTransform _compassIcon;
     private CompassManager.Element _compassElement;
 
     public GpsHud(GameObject host)
@@ -47,6 +48,16 @@ internal class GpsHud
         var target = new GameObject("GPS_CompassTarget");
         target.transform.SetParent(host.transform, false);
         _compassTarget = target.transform;
+
+        // The marker's look; the compass makes its own copy of it, so this one stays hidden.
+        var icon = new GameObject("GPS_CompassIcon");
+        _compassIcon = icon.AddComponent<RectTransform>();
+        _compassIcon.SetParent(host.transform, false);
+        _compassIcon.sizeDelta = new Vector2(20f, 20f);
+        Image image = icon.AddComponent<Image>();
+        image.color = GpsMod.Cfg.ParseLineColor();
+        image.raycastTarget = false;
+        icon.SetActive(false);
     }
 
     /// <summary>Called every frame by GpsCore; route is false while there is no usable route.</summary>
@@ -69,13 +80,8 @@ internal class GpsHud
         try
         {
             if (!Singleton<CompassManager>.InstanceExists) return;
-            var icon = new GameObject("GPS_CompassIcon");
-            RectTransform rt = icon.AddComponent<RectTransform>();
-            rt.sizeDelta = new Vector2(20f, 20f);
-            Image image = icon.AddComponent<Image>();
-            image.color = GpsMod.Cfg.ParseLineColor();
-            image.raycastTarget = false;
-            _compassElement = Singleton<CompassManager>.Instance.AddElement(_compassTarget, rt, true);
+            _compassIcon.GetComponent<Image>().color = GpsMod.Cfg.ParseLineColor();
+            _compassElement = Singleton<CompassManager>.Instance.AddElement(_compassTarget, _compassIcon, true);
         }
         catch (Exception ex)
         {
@@ -102,6 +108,7 @@ internal class GpsHud
         if (_compassElement != null) RemoveCompassMarker();
         if (_canvas != null) UnityEngine.Object.Destroy(_canvas);
         if (_compassTarget != null) UnityEngine.Object.Destroy(_compassTarget.gameObject);
+        if (_compassIcon != null) UnityEngine.Object.Destroy(_compassIcon.gameObject);
     }
 
     /// <summary>Metres below 1 km ("350 m"), kilometres with one decimal above ("1.2 km").</summary>

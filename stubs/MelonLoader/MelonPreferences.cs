@@ -102,7 +102,6 @@ public static class MelonPreferences
                 return "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n") + "\"";
             case bool b: return b ? "true" : "false";
             case float f: return f.ToString(CultureInfo.InvariantCulture);
-            case int i: return i.ToString(CultureInfo.InvariantCulture);
             case null: return "\"\"";
             default: throw new NotSupportedException(v.GetType().Name);
         }
@@ -138,7 +137,6 @@ public static class MelonPreferences
         if (hash >= 0) raw = raw.Substring(0, hash).Trim();
         if (type == typeof(bool) && bool.TryParse(raw, out bool b)) value = b;
         else if (type == typeof(float) && float.TryParse(raw, NumberStyles.Float, CultureInfo.InvariantCulture, out float f)) value = f;
-        else if (type == typeof(int) && int.TryParse(raw, NumberStyles.Integer, CultureInfo.InvariantCulture, out int n)) value = n;
         return value != null;
     }
 }
@@ -155,7 +153,7 @@ public class MelonPreferences_Category
         foreach (MelonPreferences_Entry e in Entries)
             if (e.Identifier == identifier) return (MelonPreferences_Entry<T>)e;
         Type t = typeof(T);
-        if (t != typeof(string) && t != typeof(float) && t != typeof(bool) && t != typeof(int))
+        if (t != typeof(string) && t != typeof(float) && t != typeof(bool))
             throw new NotSupportedException("Preference type " + t.Name);
         var entry = new MelonPreferences_Entry<T>(identifier, description, default_value);
         string raw = MelonPreferences.FileValue(Identifier, identifier);
