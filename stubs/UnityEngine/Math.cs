@@ -18,7 +18,6 @@ public struct Vector2
     public float magnitude => MathF.Sqrt(sqrMagnitude);
 
     public static Vector2 Scale(Vector2 a, Vector2 b) => new(a.x * b.x, a.y * b.y);
-    public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
@@ -134,7 +133,6 @@ public struct Color
 
     public static Color white => new(1f, 1f, 1f, 1f);
     public static Color black => new(0f, 0f, 0f, 1f);
-    public static Color clear => new(0f, 0f, 0f, 0f);
 
     public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
 
@@ -173,21 +171,18 @@ public struct Rect
 
 public static class Mathf
 {
-    public const float PI = MathF.PI;
     public const float Rad2Deg = 180f / MathF.PI;
     public const float Deg2Rad = MathF.PI / 180f;
 
     public static float Max(float a, float b) => a > b ? a : b;
     public static int Max(int a, int b) => a > b ? a : b;
     public static float Min(float a, float b) => a < b ? a : b;
-    public static int Min(int a, int b) => a < b ? a : b;
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
     public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
     public static float Clamp01(float v) => Clamp(v, 0f, 1f);
     public static float Abs(float v) => MathF.Abs(v);
     public static float Sqrt(float v) => MathF.Sqrt(v);
     public static float Atan2(float y, float x) => MathF.Atan2(y, x);
-    public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     public static int RoundToInt(float v) => (int)MathF.Round(v, MidpointRounding.ToEven);
     public static int CeilToInt(float v) => (int)MathF.Ceiling(v);
 

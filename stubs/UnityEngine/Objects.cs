@@ -266,17 +266,9 @@ public class Transform : Component
 
 public static class Time
 {
-    public static float time { get; private set; }
     public static float unscaledTime { get; private set; }
-    public static float deltaTime { get; private set; }
-    public static float unscaledDeltaTime { get; private set; }
 
-    internal static void Advance(float seconds)
-    {
-        deltaTime = unscaledDeltaTime = seconds;
-        time += seconds;
-        unscaledTime += seconds;
-    }
+    internal static void Advance(float seconds) => unscaledTime += seconds;
 }
 
 // The host loop's side of the engine: one call is one frame.
