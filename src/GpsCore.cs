@@ -105,7 +105,6 @@ internal class GpsCore
 
     private void Begin(Vector3 destination, Transform follow, string label)
     {
-        _planner.CancelDrive();
         HasDestination = true;
         _destination = destination;
         _follow = follow;
@@ -142,6 +141,8 @@ internal class GpsCore
 
     private void Plan(string why)
     {
+        // A road request still pending is from an older plan; its result must not replace this one.
+        _planner.CancelDrive();
         Player player = LocalPlayer();
         if (player == null) return;
         Vector3 from = player.transform.position;
@@ -150,11 +151,7 @@ internal class GpsCore
         _nextRecalc = Time.unscaledTime + GpsMod.Cfg.RecalcInterval.Value;
         GpsMod.Verbose($"Recalculating route ({why}) from {RoutePlanner.Fmt(from)} to {RoutePlanner.Fmt(_destination)}.");
 
-        bool inVehicle = false;
-        try { inVehicle = player.IsInVehicle; }
-        catch (Exception ex) { GpsMod.Verbose("Vehicle check failed: " + ex.Message); }
-
-        if (GpsMod.Cfg.RoadNetworkAlways.Value || (inVehicle && GpsMod.Cfg.UseRoadsWhenDriving.Value))
+        if (GpsMod.Cfg.RoadNetworkAlways.Value || (InVehicle(player) && GpsMod.Cfg.UseRoadsWhenDriving.Value))
         {
             Vector3 to = _destination;
             if (_planner.RequestDrive(from, to, r => OnDriveResult(r, from, to))) return;
@@ -213,20 +210,23 @@ internal class GpsCore
 
         // Half a metre of movement counts as moving; standing still never re-plans.
         bool moved = (player - _plannedFrom).sqrMagnitude > 0.25f || (_destination - _plannedTo).sqrMagnitude > 0.25f;
+        // Upkeep waits for a pending road request rather than replacing it: restarted on every move,
+        // it would never finish or time out. The clock runs on, so the re-plan follows its answer.
+        bool waiting = _planner.DriveInFlight;
         if (_route.Count >= 2)
         {
             Measure(player);
             _line.Draw(_route, _nearest, _destination);
             // Off-route re-plans at once, but only after moving: from the same spot it would give
             // the same route again every frame.
-            if (_offRoute > GpsMod.Cfg.OffRouteDistance.Value && moved)
+            if (!waiting && _offRoute > GpsMod.Cfg.OffRouteDistance.Value && moved)
             {
                 Plan($"off route by {_offRoute:F0} m");
                 return;
             }
         }
         // A failed route retries on the same clock, so a route can appear once the world has loaded.
-        if ((moved || RouteFailed) && Time.unscaledTime >= _nextRecalc) Plan(RouteFailed ? "retry" : "moving");
+        if (!waiting && (moved || RouteFailed) && Time.unscaledTime >= _nextRecalc) Plan(RouteFailed ? "retry" : "moving");
     }
 
     /// <summary>Nearest route segment to the player, how far off it they are, and what is left along it.</summary>
@@ -248,7 +248,8 @@ internal class GpsCore
         float remaining = Vector3.Distance(closest, _route[_nearest + 1]);
         for (int i = _nearest + 1; i < _route.Count - 1; i++) remaining += Vector3.Distance(_route[i], _route[i + 1]);
         RemainingMeters = remaining;
-        EtaSeconds = remaining / (CurrentMode == RouteMode.Drive ? DriveSpeed : WalkSpeed);
+        // The speed follows how the player travels, not which graph the route came from.
+        EtaSeconds = remaining / (InVehicle(LocalPlayer()) ? DriveSpeed : WalkSpeed);
     }
 
     private void Arrive()
@@ -320,6 +321,16 @@ internal class GpsCore
         {
             GpsMod.Verbose("Player lookup failed: " + ex.Message);
             return null;
+        }
+    }
+
+    private static bool InVehicle(Player player)
+    {
+        try { return player != null && player.IsInVehicle; }
+        catch (Exception ex)
+        {
+            GpsMod.Verbose("Vehicle check failed: " + ex.Message);
+            return false;
         }
     }
 

@@ -31,8 +31,8 @@ public class AppTests
 
         core.SetDestinationWorld(new Vector3(120f, 0f, 40f), "Taco Ticklers");
         World.Frames(30);
-        Assert.Equal(("Taco Ticklers", GpsHud.FormatDistance(core.RemainingMeters) + "  ·  ETA " + GpsHud.FormatEta(core.EtaSeconds) + "  ·  Road network"),
-                     World.Status());
+        // A road-graph route, but on foot: the ETA is at walking speed.
+        Assert.Equal(("Taco Ticklers", "160 m  ·  ETA 46 s  ·  Road network"), World.Status());
 
         World.Tap("Clear route");
         World.Frames(30);

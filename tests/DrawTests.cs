@@ -105,7 +105,11 @@ public class DrawTests
         GpsCore core = WalkTo(new Vector3(100f, 0f, 12f));
         Text hud = World.Find("GPS_HudText").GetComponent<Text>();
         Assert.True(hud.gameObject.activeInHierarchy);
-        Assert.Equal(GpsHud.FormatDistance(core.RemainingMeters) + "  ·  " + GpsHud.FormatEta(core.EtaSeconds), hud.text);
+        Assert.Equal("108 m  ·  31 s", hud.text);
+        // The same walking route from a vehicle: the ETA is at driving speed.
+        Il2CppScheduleOne.PlayerScripts.Player.Local.CurrentVehicle = Object.FindObjectOfType<Il2CppScheduleOne.Vehicles.LandVehicle>();
+        World.Frames(1);
+        Assert.Equal("108 m  ·  9 s", hud.text);
         var compass = Singleton<CompassManager>.Instance.Elements;
         Assert.Equal(new Vector3(100f, 0f, 12f), Assert.Single(compass).Transform.position);
 

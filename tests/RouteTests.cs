@@ -157,7 +157,12 @@ public class RouteTests
         // The A* stand-in stops answering: after 8 s the walking route takes over.
         AstarPath.active.enabled = false;
         core.SetDestinationWorld(new Vector3(-80f, 0f, -20f), "Gas-Mart");
-        World.Frames(15, 0.5f);
+        // Moving on meanwhile doesn't restart the request, so the timeout still comes.
+        for (int i = 0; i < 15; i++)
+        {
+            World.Player.position += new Vector3(-1f, 0f, 0f);
+            World.Frames(1, 0.5f);
+        }
         Assert.False(core.TryGetMinimapRoute(out _, out _, out _, out _, out _));
         World.Frames(3, 0.5f);
         Assert.Equal(RouteMode.Walk, core.CurrentMode);
@@ -169,6 +174,25 @@ public class RouteTests
         fresh.SetDestinationWorld(new Vector3(-80f, 0f, -20f), "Gas-Mart");
         Assert.Equal(RouteMode.Walk, fresh.CurrentMode);
         Assert.True(fresh.TryGetMinimapRoute(out _, out _, out _, out _, out _));
+    }
+
+    [Fact]
+    public void ANewPlanReplacesAPendingRoadRequest()
+    {
+        GpsCore core = World.Start();
+        core.SetDestinationWorld(new Vector3(120f, 0f, 40f), "Taco Ticklers");
+        GpsMod.Cfg.Set(GpsMod.Cfg.RoadNetworkAlways, false);
+        World.Frames(30);
+        Assert.Equal(RouteMode.Walk, core.CurrentMode);
+
+        // Switching it on requests a road route; Re-route from farther on replaces that request.
+        GpsMod.Cfg.Set(GpsMod.Cfg.RoadNetworkAlways, true);
+        World.Player.position = new Vector3(60f, 0f, 10f);
+        core.Reroute();
+        World.Frames(1);
+        core.TryGetMinimapRoute(out var points, out _, out _, out _, out _);
+        Assert.Equal(RouteMode.Drive, core.CurrentMode);
+        Assert.Equal(new Vector3(60f, 0f, 0f), points[0]);
     }
 
     [Fact]
