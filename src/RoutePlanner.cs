@@ -656,13 +656,13 @@ internal class RoutePlanner
 
     /// <summary>
     /// Request a vehicle-road-graph path from "from" to "to"; returns false if it couldn't even start.
-    /// The callback fires once later unless CancelDrive() is called first.
+    /// The callback fires once later unless CancelDrive() or a newer RequestDrive() comes first.
     /// </summary>
     public bool RequestDrive(Vector3 from, Vector3 to, Action<RouteResult> callback)
     {
-        // Only one vehicle request runs at a time. A second request while one is in flight reports
-        // success but keeps the first callback, so the new callback is never invoked.
-        if (DriveInFlight) return true;
+        // Only one vehicle request runs at a time: a new request replaces one still in flight, whose
+        // callback is then never invoked.
+        if (DriveInFlight) CancelDrive();
         if (!EnsureSeekers()) return false;
 
         var settings = new NavigationSettings

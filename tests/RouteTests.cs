@@ -193,6 +193,14 @@ public class RouteTests
         core.TryGetMinimapRoute(out var points, out _, out _, out _, out _);
         Assert.Equal(RouteMode.Drive, core.CurrentMode);
         Assert.Equal(new Vector3(60f, 0f, 0f), points[0]);
+
+        // The planner itself: a second request while one is pending replaces it, and only its callback fires.
+        var planner = new RoutePlanner(new GameObject("host"));
+        var results = new System.Collections.Generic.List<float>();
+        Assert.True(planner.RequestDrive(Vector3.zero, new Vector3(60f, 0f, 0f), r => results.Add(-1f)));
+        Assert.True(planner.RequestDrive(Vector3.zero, new Vector3(120f, 0f, 0f), r => results.Add(r.Points.Last().x)));
+        World.Frames(1);
+        Assert.Equal(new[] { 120f }, results);
     }
 
     [Fact]
