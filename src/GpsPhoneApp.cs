@@ -35,7 +35,7 @@ namespace LannoVio
 
         protected override EOrientation Orientation
         {
-            get { return EOrientation.kPortraitOnly; }
+            get { return EOrientation.Vertical; }
         }
 
         private RectTransform _list;

@@ -5,10 +5,10 @@ using UnityEngine.UI;
 
 namespace S1API.PhoneApp;
 
-public enum EOrientation { kHorizontal, kPortraitOnly }
-
 public abstract class PhoneApp
 {
+    public enum EOrientation { Horizontal, Vertical }
+
     private bool _open;
 
     protected abstract string AppName { get; }
@@ -16,7 +16,7 @@ public abstract class PhoneApp
     protected abstract string IconLabel { get; }
     protected abstract string IconFileName { get; }
     protected virtual Sprite IconSprite => null;
-    protected virtual EOrientation Orientation => EOrientation.kHorizontal;
+    protected virtual EOrientation Orientation => EOrientation.Horizontal;
 
     // The app's UI root under the phone's AppsCanvas (for tests to find the UI).
     public GameObject Container { get; private set; }
