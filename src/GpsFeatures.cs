@@ -7,7 +7,6 @@ using Il2CppScheduleOne.UI.Phone.Map;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
-using LannoVio;
 
 namespace LannoVio;
 
@@ -515,7 +514,7 @@ internal static class MinimapBridge
             if (s_errorLogged) return;
             s_errorLogged = true;
             // Logs only the first failure, since this postfix runs on every minimap frame.
-            GpsMod.Log.Warning("Minimap route draw failed (won't repeat): " + ex?.ToString());
+            GpsMod.Log.Warning("Minimap route draw failed (won't repeat): " + ex);
         }
     }
 
