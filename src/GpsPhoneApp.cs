@@ -81,7 +81,7 @@ namespace LannoVio
             // Wheel step, inertia, a clipping mask and a visible scrollbar.
             SetupScrolling(scroll, body.GetComponent<RectTransform>());
 
-            // ---- Where to ---------------------------------------------------------
+            // ---- Route ------------------------------------------------------------
             Section("ROUTE");
             _statusTitle = Label("No destination", 22, FontStyle.Bold, Color.white, 34f);
             _statusDetail = Label("Open the Map app and left-click anywhere, or pick a place below.", 17, FontStyle.Normal, MutedText, 48f);
@@ -599,16 +599,16 @@ namespace LannoVio
         private void ColorRow()
         {
             Label("Color", 18, FontStyle.Normal, Color.white, 30f);
-            GameObject rowA = null;
+            GameObject row = null;
             List<KeyValuePair<string, Text>> swatches = new List<KeyValuePair<string, Text>>();
             for (int i = 0; i < Palette.Length; i++)
             {
                 string name = Palette[i].Key;
                 string hex = Palette[i].Value;
                 // A new row starts every 5 swatches. The 9 palette colors give rows of 5 and 4.
-                if (i % 5 == 0) rowA = Row("GPS_Colors", 56f);
+                if (i % 5 == 0) row = Row("GPS_Colors", 56f);
                 Color col = HexToColor(hex);
-                var (btn, button, txt) = UIFactory.ButtonWithLabel("Swatch_" + name, "", rowA.transform, col, 48f * K, 44f * K);
+                var (btn, button, txt) = UIFactory.ButtonWithLabel("Swatch_" + name, "", row.transform, col, 48f * K, 44f * K);
                 Fixed(btn, 48f, 44f);
                 // Light swatches get a black mark and dark ones a white mark, so the "X" on the
                 // selected color stays readable.

@@ -550,14 +550,14 @@ internal class RoutePlanner
 
         try
         {
-            var go1 = new GameObject("GPS_RoadSeeker");
+            var roadSeekerObject = new GameObject("GPS_RoadSeeker");
             // Parented to the host so the seekers share its lifetime, without a separate object to
             // clean up.
-            go1.transform.SetParent(_host.transform, false);
-            var go2 = new GameObject("GPS_GeneralSeeker");
-            go2.transform.SetParent(_host.transform, false);
-            _roadSeeker = go1.AddComponent<Seeker>();
-            _generalSeeker = go2.AddComponent<Seeker>();
+            roadSeekerObject.transform.SetParent(_host.transform, false);
+            var generalSeekerObject = new GameObject("GPS_GeneralSeeker");
+            generalSeekerObject.transform.SetParent(_host.transform, false);
+            _roadSeeker = roadSeekerObject.AddComponent<Seeker>();
+            _generalSeeker = generalSeekerObject.AddComponent<Seeker>();
             CopySeeker(template.roadSeeker, _roadSeeker);
             CopySeeker(template.generalSeeker, _generalSeeker);
             _seekersBorrowed = false;
